@@ -14,6 +14,121 @@ public partial class ValueAccessors
 {
     private sealed partial class Int32Accessor : ValueAccessors.BaseAccessor
     {
+
+        /// <summary>
+        /// Backing store read and replaced by every member below. It changes only through SetValue.
+        /// </summary>
+        private int intValue;
+
+        public Int32Accessor(int value)
+        {
+            intValue = value;
+        }
+
+        public override Type GetValueType()
+        {
+            return typeof(int);
+        }
+
+        public override TypeCode GetTypeCode()
+        {
+            return TypeCode.Int32;
+        }
+
+        /// <summary>
+        /// Keeps the 32-bit pattern and reads it as unsigned, so -1 becomes 4294967295.
+        /// </summary>
+        public override ValueAccessors.Operand Unwrap()
+        {
+            return new ValueAccessors.UInt32Accessor((uint)intValue);
+        }
+
+        public override ValueAccessors.Operand Clone()
+        {
+            return new ValueAccessors.Int32Accessor(intValue);
+        }
+
+        public override object GetValue()
+        {
+            return intValue;
+        }
+
+        public override void SetValue(object value)
+        {
+            // Convert rounds fractions to even and throws OverflowException beyond the int range.
+            intValue = Convert.ToInt32(value);
+        }
+
+        public override bool ToBoolean()
+        {
+            return intValue != 0;
+        }
+
+        public override char ToChar()
+        {
+            return (char)intValue;
+        }
+
+        public override byte ToByte()
+        {
+            return (byte)intValue;
+        }
+
+        public override sbyte ToSByte()
+        {
+            return (sbyte)intValue;
+        }
+
+        public override short ToInt16()
+        {
+            return (short)intValue;
+        }
+
+        public override int ToInt322()
+        {
+            return intValue;
+        }
+
+        public override long ToInt642()
+        {
+            return (long)intValue;
+        }
+
+        public override ushort ToUInt16()
+        {
+            return (ushort)intValue;
+        }
+
+        public override uint ToUInt32()
+        {
+            return (uint)intValue;
+        }
+
+        public override ulong ToUInt64()
+        {
+            return (ulong)intValue;
+        }
+
+        public override float ToSingle()
+        {
+            return (float)intValue;
+        }
+
+        public override double ToDouble()
+        {
+            return (double)intValue;
+        }
+
+        public override IntPtr ToIntPtr()
+        {
+            return new IntPtr(intValue);
+        }
+
+        public override UIntPtr ToUIntPtr()
+        {
+            // The bits are read as a uint, so -1 becomes 4294967295.
+            return new UIntPtr((uint)intValue);
+        }
         /// <summary>
         /// With unsigned set, the stored int is first read as a uint, so -1 stands for 4294967295.
         /// A checked expression also covers its inner (uint) cast, so in the checked branches any
@@ -64,9 +179,8 @@ public partial class ValueAccessors
                     // -1 stays -1.
                     return unsigned ? (long)(uint)intValue : (long)intValue;
                 case TypeCode.UInt64:
-                    // The result is boxed as uint, not ulong, with the same rule as the UInt32
-                    // case.
-                    return unsigned ? (uint)intValue : checked((uint)intValue);
+                    // The same rule as the UInt32 case, boxed as ulong.
+                    return unsigned ? (ulong)(uint)intValue : checked((ulong)intValue);
                 case TypeCode.Double:
                     // With unsigned, -1 becomes 4294967295.0.
                     return unsigned ? (double)(uint)intValue : (double)intValue;
@@ -340,6 +454,11 @@ public partial class ValueAccessors
         /// Backing store for this holder, replaced only by SetValue.
         /// </summary>
         private double doubleValue;
+
+        public DoubleCell(double value)
+        {
+            doubleValue = value;
+        }
 
         public override Type GetValueType()
         {
@@ -655,6 +774,11 @@ public partial class ValueAccessors
         /// </summary>
         private bool booleanValue;
 
+        public BooleanCell(bool value)
+        {
+            booleanValue = value;
+        }
+
         public override Type GetValueType()
         {
             return typeof(bool);
@@ -699,6 +823,11 @@ public partial class ValueAccessors
         /// Backing store for this holder. Its UTF-16 code unit is used as its numeric value.
         /// </summary>
         private char charValue;
+
+        public CharCell(char value)
+        {
+            charValue = value;
+        }
 
         public override Type GetValueType()
         {
@@ -766,6 +895,11 @@ public partial class ValueAccessors
         /// Backing store for this holder, replaced only by SetValue.
         /// </summary>
         private byte byteValue;
+
+        public ByteCell(byte value)
+        {
+            byteValue = value;
+        }
 
         public override Type GetValueType()
         {

@@ -12,6 +12,351 @@ using System.Reflection;
 
 public partial class ValueAccessors
 {
+	/// <summary>
+	/// The common face of every holder. A holder that derives from Operand directly only keeps its
+	/// value; whatever it does not override is answered by the BaseAccessor that AsReference gives.
+	/// </summary>
+	public abstract class Operand
+	{
+		public virtual Type GetValueType()
+		{
+			return this.AsReference().GetValueType();
+		}
+
+		public virtual TypeCode GetTypeCode()
+		{
+			return this.AsReference().GetTypeCode();
+		}
+
+		public abstract ValueAccessors.Operand Clone();
+
+		public abstract object GetValue();
+
+		public abstract void SetValue(object value);
+
+		public abstract ValueAccessors.BaseAccessor AsReference();
+
+		public virtual ValueAccessors.Operand Unwrap()
+		{
+			return this.AsReference().Unwrap();
+		}
+
+		public virtual bool IsReference()
+		{
+			return false;
+		}
+
+		public virtual bool ToBoolean()
+		{
+			return this.AsReference().ToBoolean();
+		}
+
+		public virtual char ToChar()
+		{
+			return this.AsReference().ToChar();
+		}
+
+		public virtual byte ToByte()
+		{
+			return this.AsReference().ToByte();
+		}
+
+		public virtual sbyte ToSByte()
+		{
+			return this.AsReference().ToSByte();
+		}
+
+		public virtual short ToInt16()
+		{
+			return this.AsReference().ToInt16();
+		}
+
+		public virtual int ToInt322()
+		{
+			return this.AsReference().ToInt322();
+		}
+
+		public virtual long ToInt642()
+		{
+			return this.AsReference().ToInt642();
+		}
+
+		public virtual ushort ToUInt16()
+		{
+			return this.AsReference().ToUInt16();
+		}
+
+		public virtual uint ToUInt32()
+		{
+			return this.AsReference().ToUInt32();
+		}
+
+		public virtual ulong ToUInt64()
+		{
+			return this.AsReference().ToUInt64();
+		}
+
+		public virtual float ToSingle()
+		{
+			return this.AsReference().ToSingle();
+		}
+
+		public virtual double ToDouble()
+		{
+			return this.AsReference().ToDouble();
+		}
+
+		public virtual IntPtr ToIntPtr()
+		{
+			return this.AsReference().ToIntPtr();
+		}
+
+		public virtual UIntPtr ToUIntPtr()
+		{
+			return this.AsReference().ToUIntPtr();
+		}
+
+		public virtual unsafe void* ToPointer2()
+		{
+			return this.AsReference().ToPointer2();
+		}
+
+		public virtual object ConvertTo(Type type, bool unsigned)
+		{
+			return this.AsReference().ConvertTo(type, unsigned);
+		}
+	}
+
+	/// <summary>
+	/// Base of the holders that stand on their own. A conversion that a holder gives no form for
+	/// throws InvalidCastException.
+	/// </summary>
+	public abstract class BaseAccessor : ValueAccessors.Operand
+	{
+		public override Type GetValueType()
+		{
+			return typeof(object);
+		}
+
+		public override TypeCode GetTypeCode()
+		{
+			return TypeCode.Object;
+		}
+
+		public override ValueAccessors.BaseAccessor AsReference()
+		{
+			return this;
+		}
+
+		public override ValueAccessors.Operand Unwrap()
+		{
+			return this;
+		}
+
+		public override bool ToBoolean()
+		{
+			throw new InvalidCastException();
+		}
+
+		public override char ToChar()
+		{
+			throw new InvalidCastException();
+		}
+
+		public override byte ToByte()
+		{
+			throw new InvalidCastException();
+		}
+
+		public override sbyte ToSByte()
+		{
+			throw new InvalidCastException();
+		}
+
+		public override short ToInt16()
+		{
+			throw new InvalidCastException();
+		}
+
+		public override int ToInt322()
+		{
+			throw new InvalidCastException();
+		}
+
+		public override long ToInt642()
+		{
+			throw new InvalidCastException();
+		}
+
+		public override ushort ToUInt16()
+		{
+			throw new InvalidCastException();
+		}
+
+		public override uint ToUInt32()
+		{
+			throw new InvalidCastException();
+		}
+
+		public override ulong ToUInt64()
+		{
+			throw new InvalidCastException();
+		}
+
+		public override float ToSingle()
+		{
+			throw new InvalidCastException();
+		}
+
+		public override double ToDouble()
+		{
+			throw new InvalidCastException();
+		}
+
+		public override IntPtr ToIntPtr()
+		{
+			throw new InvalidCastException();
+		}
+
+		public override UIntPtr ToUIntPtr()
+		{
+			throw new InvalidCastException();
+		}
+
+		public override unsafe void* ToPointer2()
+		{
+			return this.ToIntPtr().ToPointer();
+		}
+
+		/// <summary>
+		/// Converts with range checks: a value that does not fit the target throws
+		/// OverflowException. With unsigned set the value is read through Unwrap first, so an Int64
+		/// -1 stands for 18446744073709551615. Targets other than the integer types, Double, IntPtr
+		/// and UIntPtr throw ArgumentException.
+		/// </summary>
+		public override object ConvertTo(Type type, bool unsigned)
+		{
+			ValueAccessors.Operand source = unsigned ? this.Unwrap() : this;
+			object value = unsigned ? (object)source.ToUInt64() : source.ToInt642();
+			if (type == typeof(IntPtr))
+			{
+				return new IntPtr(Convert.ToInt64(value));
+			}
+			if (type == typeof(UIntPtr))
+			{
+				return new UIntPtr(Convert.ToUInt64(value));
+			}
+			switch (Type.GetTypeCode(type))
+			{
+				case TypeCode.SByte:
+				case TypeCode.Byte:
+				case TypeCode.Int16:
+				case TypeCode.UInt16:
+				case TypeCode.Int32:
+				case TypeCode.UInt32:
+				case TypeCode.Int64:
+				case TypeCode.UInt64:
+					return Convert.ChangeType(value, Type.GetTypeCode(type));
+				case TypeCode.Double:
+					return source.ToDouble();
+			}
+			throw new ArgumentException();
+		}
+	}
+
+	/// <summary>
+	/// Picks the holder for a value of the given type: pointers, enums, the primitive types, string,
+	/// the native integers, methods and arrays each get their own, any other value type a
+	/// HandleStackValue and anything else an ExceptionNode.
+	/// </summary>
+	public static ValueAccessors.Operand CreateAccessor(Type type, object value)
+	{
+		if (type.IsPointer)
+		{
+			return new ValueAccessors.IndirectAccessor(value, type);
+		}
+		if (type.IsEnum)
+		{
+			return new ValueAccessors.EnumAccessor((Enum)value);
+		}
+		switch (Type.GetTypeCode(type))
+		{
+			case TypeCode.Boolean:
+				return new ValueAccessors.BooleanCell(Convert.ToBoolean(value));
+			case TypeCode.Char:
+				return new ValueAccessors.CharCell(Convert.ToChar(value));
+			case TypeCode.SByte:
+				return new ValueAccessors.SByteAccessor(Convert.ToSByte(value));
+			case TypeCode.Byte:
+				return new ValueAccessors.ByteCell(Convert.ToByte(value));
+			case TypeCode.Int16:
+				return new ValueAccessors.Int16Cell(Convert.ToInt16(value));
+			case TypeCode.UInt16:
+				return new ValueAccessors.UInt16Cell(Convert.ToUInt16(value));
+			case TypeCode.Int32:
+				return new ValueAccessors.Int32Accessor(Convert.ToInt32(value));
+			case TypeCode.UInt32:
+				return new ValueAccessors.UInt32Accessor(Convert.ToUInt32(value));
+			case TypeCode.Int64:
+				return new ValueAccessors.Int64Accessor(Convert.ToInt64(value));
+			case TypeCode.UInt64:
+				return new ValueAccessors.UInt64Accessor(Convert.ToUInt64(value));
+			case TypeCode.Single:
+				return new ValueAccessors.Float32Value(Convert.ToSingle(value));
+			case TypeCode.Double:
+				return new ValueAccessors.DoubleCell(Convert.ToDouble(value));
+			case TypeCode.String:
+				return new ValueAccessors.StringCell((string)value);
+		}
+		if (type == typeof(IntPtr))
+		{
+			return new ValueAccessors.NativeIntAccessor((IntPtr)value);
+		}
+		if (type == typeof(UIntPtr))
+		{
+			return new ValueAccessors.NativeUIntAccessor((UIntPtr)value);
+		}
+		if (typeof(MethodBase).IsAssignableFrom(type))
+		{
+			return new ValueAccessors.MethodAccessor((MethodBase)value);
+		}
+		if (type.IsArray)
+		{
+			return new ValueAccessors.ArgumentsValue((Array)value);
+		}
+		if (type.IsValueType)
+		{
+			return new ValueAccessors.HandleStackValue(value);
+		}
+		return new ValueAccessors.ExceptionNode(value);
+	}
+
+	/// <summary>
+	/// A reference that reads and writes another operand.
+	/// </summary>
+	public static ValueAccessors.Operand CreateReference(ValueAccessors.Operand target)
+	{
+		return new ValueAccessors.ForwardingAccessor(target);
+	}
+
+	/// <summary>
+	/// A reference that writes both operands and reads the first.
+	/// </summary>
+	public static ValueAccessors.Operand CreateReference(ValueAccessors.Operand first, ValueAccessors.Operand second)
+	{
+		return new ValueAccessors.PairAccessor(first, second);
+	}
+
+	public static ValueAccessors.Operand CreateReference(FieldInfo field, object target)
+	{
+		return new ValueAccessors.FieldAccessor(field, target);
+	}
+
+	public static ValueAccessors.Operand CreateReference(Array array, int index)
+	{
+		return new ValueAccessors.ArrayElementAccessor(array, index);
+	}
+
 	private sealed partial class SByteAccessor : ValueAccessors.Operand
 	{
 		public override object GetValue()
@@ -73,6 +418,11 @@ public partial class ValueAccessors
 	{
 		private uint uint32Value;
 
+		public UInt32Accessor(uint value)
+		{
+			this.uint32Value = value;
+		}
+
 		/// <summary>
 		/// The number is copied, so the clone and the original change independently.
 		/// </summary>
@@ -132,11 +482,26 @@ public partial class ValueAccessors
 		{
 			return this.uint32Value;
 		}
+
+		public override float ToSingle()
+		{
+			return (float)this.uint32Value;
+		}
+
+		public override double ToDouble()
+		{
+			return (double)this.uint32Value;
+		}
 	}
 
 	private sealed partial class UInt64Accessor : ValueAccessors.Operand
 	{
 		private ulong uint64Value;
+
+		public UInt64Accessor(ulong value)
+		{
+			this.uint64Value = value;
+		}
 
 		public override Type GetValueType()
 		{
@@ -206,6 +571,16 @@ public partial class ValueAccessors
 		{
 			return this.uint64Value;
 		}
+
+		public override float ToSingle()
+		{
+			return (float)this.uint64Value;
+		}
+
+		public override double ToDouble()
+		{
+			return (double)this.uint64Value;
+		}
 	}
 
 	/// <summary>
@@ -252,6 +627,14 @@ public partial class ValueAccessors
 		private object boxedObject;
 
 		private ValueAccessors.Operand innerAccessor;
+
+		private Type pointerType;
+
+		public IndirectAccessor(object value, Type type)
+		{
+			this.pointerType = type;
+			this.SetValue(value);
+		}
 
 		/// <summary>
 		/// Turns a boxed unmanaged pointer into an integer holder that matches the process word
@@ -386,6 +769,11 @@ public partial class ValueAccessors
 	{
 		private object valueTypeValue;
 
+		public HandleStackValue(object value)
+		{
+			this.valueTypeValue = value;
+		}
+
 		public override Type GetValueType()
 		{
 			// Reports the general ValueType rather than the runtime type of the stored struct.
@@ -480,6 +868,11 @@ public partial class ValueAccessors
 	private sealed partial class ForwardingAccessor : ValueAccessors.MemoryAccessorBase
 	{
 		private ValueAccessors.Operand targetAccessor;
+
+		public ForwardingAccessor(ValueAccessors.Operand target)
+		{
+			this.targetAccessor = target;
+		}
 
 		public override Type GetValueType()
 		{
@@ -643,6 +1036,11 @@ public partial class ValueAccessors
 	{
 		private MethodBase methodBase;
 
+		public MethodAccessor(MethodBase value)
+		{
+			this.methodBase = value;
+		}
+
 		public override ValueAccessors.Operand Clone()
 		{
 			return new ValueAccessors.MethodAccessor(this.methodBase);
@@ -681,6 +1079,11 @@ public partial class ValueAccessors
 		private IntPtr nativeIntValue;
 
 		private ValueAccessors.Operand innerAccessor;
+
+		public NativeIntAccessor(IntPtr value)
+		{
+			this.SetValue(value);
+		}
 
 		/// <summary>
 		/// Chooses the holder width from IntPtr.Size, so ToInt32 runs only where an IntPtr fits in
@@ -808,6 +1211,11 @@ public partial class ValueAccessors
 
 		private ValueAccessors.Operand innerAccessor;
 
+		public NativeUIntAccessor(UIntPtr value)
+		{
+			this.SetValue(value);
+		}
+
 		/// <summary>
 		/// In a 32-bit process the unsigned value is reinterpreted as signed, so 4294967295 is held
 		/// as -1 when the cast runs unchecked; the 64-bit branch does the same with long.
@@ -931,5 +1339,109 @@ public partial class ValueAccessors
 		private Enum enumBase;
 
 		private ValueAccessors.Operand accessor;
+
+		public EnumAccessor(Enum value)
+		{
+			this.SetValue(value);
+		}
+
+		public override Type GetValueType()
+		{
+			return this.enumBase.GetType();
+		}
+
+		public override TypeCode GetTypeCode()
+		{
+			// Follows the holder of the underlying integer, so a long-based enum reports Int64.
+			return this.accessor.GetTypeCode();
+		}
+
+		public override ValueAccessors.Operand Clone()
+		{
+			return new ValueAccessors.EnumAccessor(this.enumBase);
+		}
+
+		public override object GetValue()
+		{
+			return this.enumBase;
+		}
+
+		public override void SetValue(object value)
+		{
+			// Only a boxed enum unboxes, and the holder of its underlying integer is rebuilt on each
+			// write.
+			this.enumBase = (Enum)value;
+			this.accessor = ValueAccessors.CreateAccessor(Enum.GetUnderlyingType(this.enumBase.GetType()), this.enumBase);
+		}
+
+		public override bool ToBoolean()
+		{
+			return this.accessor.ToBoolean();
+		}
+
+		public override sbyte ToSByte()
+		{
+			return this.accessor.ToSByte();
+		}
+
+		public override short ToInt16()
+		{
+			return this.accessor.ToInt16();
+		}
+
+		public override int ToInt322()
+		{
+			return this.accessor.ToInt322();
+		}
+
+		public override long ToInt642()
+		{
+			return this.accessor.ToInt642();
+		}
+
+		public override byte ToByte()
+		{
+			return this.accessor.ToByte();
+		}
+
+		public override ushort ToUInt16()
+		{
+			return this.accessor.ToUInt16();
+		}
+
+		public override uint ToUInt32()
+		{
+			return this.accessor.ToUInt32();
+		}
+
+		public override ulong ToUInt64()
+		{
+			return this.accessor.ToUInt64();
+		}
+
+		public override float ToSingle()
+		{
+			return this.accessor.ToSingle();
+		}
+
+		public override double ToDouble()
+		{
+			return this.accessor.ToDouble();
+		}
+
+		public override IntPtr ToIntPtr()
+		{
+			return this.accessor.ToIntPtr();
+		}
+
+		public override UIntPtr ToUIntPtr()
+		{
+			return this.accessor.ToUIntPtr();
+		}
+
+		public override object ConvertTo(Type type, bool allowNull)
+		{
+			return this.accessor.ConvertTo(type, allowNull);
+		}
 	}
 }

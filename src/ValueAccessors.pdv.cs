@@ -15,7 +15,7 @@ public partial class ValueAccessors
   /// Subtracts right from left. The UInt32 and UInt64 cases give a pointer result rather than a
   /// plain number.
   /// </summary>
-  private unsafe Operand Subtract(Operand left, Operand right, bool checkOverflow, bool isUnsigned)
+  public unsafe Operand Subtract(Operand left, Operand right, bool checkOverflow, bool isUnsigned)
   {
     TypeCode typeCode = GetBinaryNumericType(left, right);
     switch (typeCode)
@@ -177,7 +177,7 @@ public partial class ValueAccessors
   /// Multiplies the two operands using the same type selection and unsigned/checked choices as
   /// Subtract. There is no pointer case.
   /// </summary>
-  private Operand Multiply(Operand left, Operand right, bool checkOverflow, bool isUnsigned)
+  public Operand Multiply(Operand left, Operand right, bool checkOverflow, bool isUnsigned)
   {
     TypeCode typeCode = GetBinaryNumericType(left, right);
     switch (typeCode)
@@ -241,7 +241,7 @@ public partial class ValueAccessors
           Operand rightValue = !isUnsigned ? right : right.Unwrap();
           float b = rightValue.ToSingle();
           float product = a * b;
-          return new DoubleCell(product);
+          return new Float32Value(product);
         }
       case TypeCode.Double:
         {
@@ -259,7 +259,7 @@ public partial class ValueAccessors
   /// Divides left by right. It takes no overflow flag, so integer overflow is never checked
   /// explicitly.
   /// </summary>
-  private Operand Divide(Operand left, Operand right, bool isUnsigned)
+  public Operand Divide(Operand left, Operand right, bool isUnsigned)
   {
     TypeCode typeCode = GetBinaryNumericType(left, right);
     switch (typeCode)
@@ -329,7 +329,7 @@ public partial class ValueAccessors
   /// Computes the integer remainder of left divided by right. The type is taken from the left
   /// operand alone, so no float or pointer remainder exists here.
   /// </summary>
-  private Operand Remainder(Operand left, Operand right, bool isUnsigned)
+  public Operand Remainder(Operand left, Operand right, bool isUnsigned)
   {
     TypeCode typeCode = left.GetTypeCode();
     if (typeCode == TypeCode.Int32)
@@ -362,5 +362,29 @@ public partial class ValueAccessors
     }
     // Any left type other than Int32 or Int64 ends here.
     throw new InvalidOperationException();
+  }
+
+  /// <summary>
+  /// Gives the one TypeCode that Subtract, Multiply and Divide switch on. A pointer operand
+  /// (UInt32 or UInt64) makes the result that pointer code; otherwise the wider of Int32, Int64,
+  /// Single and Double wins. Any other code comes back as it is, so the caller throws.
+  /// </summary>
+  private static TypeCode GetBinaryNumericType(Operand left, Operand right)
+  {
+    TypeCode leftCode = left.GetTypeCode();
+    TypeCode rightCode = right.GetTypeCode();
+    foreach (TypeCode code in new[] { leftCode, rightCode })
+    {
+      if (code == TypeCode.UInt32 || code == TypeCode.UInt64)
+        return code;
+    }
+    foreach (TypeCode code in new[] { leftCode, rightCode })
+    {
+      if (code != TypeCode.Int32 && code != TypeCode.Int64 && code != TypeCode.Single && code != TypeCode.Double)
+        return code;
+    }
+    // TypeCode numbers Int32, Int64, Single and Double in that order, so the larger code is the
+    // wider type.
+    return leftCode > rightCode ? leftCode : rightCode;
   }
 }
