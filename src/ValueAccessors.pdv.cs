@@ -373,18 +373,17 @@ public partial class ValueAccessors
   {
     TypeCode leftCode = left.GetTypeCode();
     TypeCode rightCode = right.GetTypeCode();
-    foreach (TypeCode code in new[] { leftCode, rightCode })
-    {
-      if (code == TypeCode.UInt32 || code == TypeCode.UInt64)
-        return code;
-    }
-    foreach (TypeCode code in new[] { leftCode, rightCode })
-    {
-      if (code != TypeCode.Int32 && code != TypeCode.Int64 && code != TypeCode.Single && code != TypeCode.Double)
-        return code;
-    }
-    // TypeCode numbers Int32, Int64, Single and Double in that order, so the larger code is the
-    // wider type.
+    if (leftCode == TypeCode.UInt32 || leftCode == TypeCode.UInt64)
+      return leftCode;
+    if (rightCode == TypeCode.UInt32 || rightCode == TypeCode.UInt64)
+      return rightCode;
+    // TypeCode numbers Int32, UInt32, Int64, UInt64, Single and Double in that order. With the
+    // pointer codes gone, a code in that range is one of the four arithmetic types, and the
+    // larger code is the wider type.
+    if (leftCode < TypeCode.Int32 || leftCode > TypeCode.Double)
+      return leftCode;
+    if (rightCode < TypeCode.Int32 || rightCode > TypeCode.Double)
+      return rightCode;
     return leftCode > rightCode ? leftCode : rightCode;
   }
 }
