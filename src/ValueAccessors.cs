@@ -755,8 +755,9 @@ public partial class ValueAccessors
 
 		public override unsafe void* ToPointer2()
 		{
-			// Unboxes the stored object directly and does not use the integer view.
-			return Pointer.Unbox(this.boxedObject);
+			// Unboxes the stored object directly and does not use the integer view. A null value
+			// gives address zero, as in the other conversions.
+			return (this.boxedObject != null) ? Pointer.Unbox(this.boxedObject) : null;
 		}
 
 		public override object ConvertTo(Type type, bool allowNull)

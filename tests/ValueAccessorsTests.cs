@@ -129,6 +129,8 @@ public class ValueAccessorsTests
         Assert.Equal(typeof(int*), result.GetValueType());
         Assert.Equal(96L, result.ToInt642());
         Assert.Equal(96L, (long)result.ToPointer2());
+        pointer.SetValue(null);
+        Assert.True(pointer.ToPointer2() == null);
     }
 
     [Fact]
