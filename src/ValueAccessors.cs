@@ -267,7 +267,7 @@ public partial class ValueAccessors
 	/// <summary>
 	/// Picks the holder for a value of the given type: pointers, enums, the primitive types, string,
 	/// the native integers, methods and arrays each get their own, any other value type a
-	/// HandleStackValue and anything else an ExceptionNode.
+	/// ValueTypeAccessor and anything else an ObjectAccessor.
 	/// </summary>
 	public static ValueAccessors.Operand CreateAccessor(Type type, object value)
 	{
@@ -322,13 +322,13 @@ public partial class ValueAccessors
 		}
 		if (type.IsArray)
 		{
-			return new ValueAccessors.ArgumentsValue((Array)value);
+			return new ValueAccessors.ArrayAccessor((Array)value);
 		}
 		if (type.IsValueType)
 		{
-			return new ValueAccessors.HandleStackValue(value);
+			return new ValueAccessors.ValueTypeAccessor(value);
 		}
-		return new ValueAccessors.ExceptionNode(value);
+		return new ValueAccessors.ObjectAccessor(value);
 	}
 
 	/// <summary>
@@ -586,13 +586,13 @@ public partial class ValueAccessors
 	/// <summary>
 	/// Holds any object without type checks; its truth value only says whether that object is null.
 	/// </summary>
-	private sealed class ExceptionNode : ValueAccessors.BaseAccessor
+	private sealed class ObjectAccessor : ValueAccessors.BaseAccessor
 	{
-		private object exceptionObject;
+		private object objectValue;
 
-		public ExceptionNode(object value)
+		public ObjectAccessor(object value)
 		{
-			this.exceptionObject = value;
+			this.objectValue = value;
 		}
 
 		public override TypeCode GetTypeCode()
@@ -603,22 +603,22 @@ public partial class ValueAccessors
 		public override ValueAccessors.Operand Clone()
 		{
 			// The clone shares the same object reference; only the holder is new.
-			return new ValueAccessors.ExceptionNode(this.exceptionObject);
+			return new ValueAccessors.ObjectAccessor(this.objectValue);
 		}
 
 		public override object GetValue()
 		{
-			return this.exceptionObject;
+			return this.objectValue;
 		}
 
 		public override void SetValue(object value)
 		{
-			this.exceptionObject = value;
+			this.objectValue = value;
 		}
 
 		public override bool ToBoolean()
 		{
-			return this.exceptionObject != null;
+			return this.objectValue != null;
 		}
 	}
 
@@ -766,11 +766,11 @@ public partial class ValueAccessors
 		}
 	}
 
-	private sealed partial class HandleStackValue : ValueAccessors.BaseAccessor
+	private sealed partial class ValueTypeAccessor : ValueAccessors.BaseAccessor
 	{
 		private object valueTypeValue;
 
-		public HandleStackValue(object value)
+		public ValueTypeAccessor(object value)
 		{
 			this.valueTypeValue = value;
 		}
@@ -783,7 +783,7 @@ public partial class ValueAccessors
 
 		public override ValueAccessors.Operand Clone()
 		{
-			return new ValueAccessors.HandleStackValue(this.valueTypeValue);
+			return new ValueAccessors.ValueTypeAccessor(this.valueTypeValue);
 		}
 
 		public override object GetValue()
@@ -808,14 +808,14 @@ public partial class ValueAccessors
 		}
 	}
 
-	private sealed class ArgumentsValue : ValueAccessors.BaseAccessor
+	private sealed class ArrayAccessor : ValueAccessors.BaseAccessor
 	{
 		private Array arrayValue;
 
 		/// <summary>
 		/// Stores the array without checks; null is allowed and makes ToBoolean false.
 		/// </summary>
-		public ArgumentsValue(Array value)
+		public ArrayAccessor(Array value)
 		{
 			this.arrayValue = value;
 		}
@@ -829,7 +829,7 @@ public partial class ValueAccessors
 		{
 			// The clone shares the same array instance, so element writes through either holder
 			// are visible to both.
-			return new ValueAccessors.ArgumentsValue(this.arrayValue);
+			return new ValueAccessors.ArrayAccessor(this.arrayValue);
 		}
 
 		public override object GetValue()
