@@ -760,9 +760,9 @@ public partial class ValueAccessors
 			return (this.boxedObject != null) ? Pointer.Unbox(this.boxedObject) : null;
 		}
 
-		public override object ConvertTo(Type type, bool allowNull)
+		public override object ConvertTo(Type type, bool unsigned)
 		{
-			return this.innerAccessor.ConvertTo(type, allowNull);
+			return this.innerAccessor.ConvertTo(type, unsigned);
 		}
 	}
 
@@ -1200,9 +1200,9 @@ public partial class ValueAccessors
 			return this.nativeIntValue.ToPointer();
 		}
 
-		public override object ConvertTo(Type type, bool allowNull)
+		public override object ConvertTo(Type type, bool unsigned)
 		{
-			return this.innerAccessor.ConvertTo(type, allowNull);
+			return this.innerAccessor.ConvertTo(type, unsigned);
 		}
 	}
 
@@ -1329,17 +1329,17 @@ public partial class ValueAccessors
 			return this.nativeUIntValue.ToPointer();
 		}
 
-		public override object ConvertTo(Type type, bool allowNull)
+		public override object ConvertTo(Type type, bool unsigned)
 		{
-			return this.innerAccessor.ConvertTo(type, allowNull);
+			return this.innerAccessor.ConvertTo(type, unsigned);
 		}
 	}
 
 	private sealed partial class EnumAccessor : ValueAccessors.BaseAccessor
 	{
-		private Enum enumBase;
+		private Enum enumValue;
 
-		private ValueAccessors.Operand accessor;
+		private ValueAccessors.Operand innerAccessor;
 
 		public EnumAccessor(Enum value)
 		{
@@ -1348,101 +1348,101 @@ public partial class ValueAccessors
 
 		public override Type GetValueType()
 		{
-			return this.enumBase.GetType();
+			return this.enumValue.GetType();
 		}
 
 		public override TypeCode GetTypeCode()
 		{
 			// Follows the holder of the underlying integer, so a long-based enum reports Int64.
-			return this.accessor.GetTypeCode();
+			return this.innerAccessor.GetTypeCode();
 		}
 
 		public override ValueAccessors.Operand Clone()
 		{
-			return new ValueAccessors.EnumAccessor(this.enumBase);
+			return new ValueAccessors.EnumAccessor(this.enumValue);
 		}
 
 		public override object GetValue()
 		{
-			return this.enumBase;
+			return this.enumValue;
 		}
 
 		public override void SetValue(object value)
 		{
 			// Only a boxed enum unboxes, and the holder of its underlying integer is rebuilt on each
 			// write.
-			this.enumBase = (Enum)value;
-			this.accessor = ValueAccessors.CreateAccessor(Enum.GetUnderlyingType(this.enumBase.GetType()), this.enumBase);
+			this.enumValue = (Enum)value;
+			this.innerAccessor = ValueAccessors.CreateAccessor(Enum.GetUnderlyingType(this.enumValue.GetType()), this.enumValue);
 		}
 
 		public override bool ToBoolean()
 		{
-			return this.accessor.ToBoolean();
+			return this.innerAccessor.ToBoolean();
 		}
 
 		public override sbyte ToSByte()
 		{
-			return this.accessor.ToSByte();
+			return this.innerAccessor.ToSByte();
 		}
 
 		public override short ToInt16()
 		{
-			return this.accessor.ToInt16();
+			return this.innerAccessor.ToInt16();
 		}
 
 		public override int ToInt322()
 		{
-			return this.accessor.ToInt322();
+			return this.innerAccessor.ToInt322();
 		}
 
 		public override long ToInt642()
 		{
-			return this.accessor.ToInt642();
+			return this.innerAccessor.ToInt642();
 		}
 
 		public override byte ToByte()
 		{
-			return this.accessor.ToByte();
+			return this.innerAccessor.ToByte();
 		}
 
 		public override ushort ToUInt16()
 		{
-			return this.accessor.ToUInt16();
+			return this.innerAccessor.ToUInt16();
 		}
 
 		public override uint ToUInt32()
 		{
-			return this.accessor.ToUInt32();
+			return this.innerAccessor.ToUInt32();
 		}
 
 		public override ulong ToUInt64()
 		{
-			return this.accessor.ToUInt64();
+			return this.innerAccessor.ToUInt64();
 		}
 
 		public override float ToSingle()
 		{
-			return this.accessor.ToSingle();
+			return this.innerAccessor.ToSingle();
 		}
 
 		public override double ToDouble()
 		{
-			return this.accessor.ToDouble();
+			return this.innerAccessor.ToDouble();
 		}
 
 		public override IntPtr ToIntPtr()
 		{
-			return this.accessor.ToIntPtr();
+			return this.innerAccessor.ToIntPtr();
 		}
 
 		public override UIntPtr ToUIntPtr()
 		{
-			return this.accessor.ToUIntPtr();
+			return this.innerAccessor.ToUIntPtr();
 		}
 
-		public override object ConvertTo(Type type, bool allowNull)
+		public override object ConvertTo(Type type, bool unsigned)
 		{
-			return this.accessor.ConvertTo(type, allowNull);
+			return this.innerAccessor.ConvertTo(type, unsigned);
 		}
 	}
 }
