@@ -86,9 +86,7 @@ public partial class ValueAccessors
           // operand's type, so the result has the same pointer type as its input.
           IntPtr address = new IntPtr(difference);
           void* pointer = address.ToPointer();
-          object boxed = Pointer.Box(pointer, pointerOperand.GetValueType());
-          Type pointerType = pointerOperand.GetValueType();
-          return new IndirectAccessor(boxed, pointerType);
+          return new IndirectAccessor(Pointer.Box(pointer, pointerOperand.GetValueType()), pointerOperand.GetValueType());
         }
       case TypeCode.Int64:
         {
@@ -240,8 +238,7 @@ public partial class ValueAccessors
           float a = leftValue.ToSingle();
           Operand rightValue = !isUnsigned ? right : right.Unwrap();
           float b = rightValue.ToSingle();
-          float product = a * b;
-          return new Float32Value(product);
+          return new Float32Value(a * b);
         }
       case TypeCode.Double:
         {

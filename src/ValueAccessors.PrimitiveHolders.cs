@@ -91,7 +91,7 @@ public partial class ValueAccessors
 
         public override long ToInt642()
         {
-            return (long)intValue;
+            return intValue;
         }
 
         public override ushort ToUInt16()
@@ -111,12 +111,12 @@ public partial class ValueAccessors
 
         public override float ToSingle()
         {
-            return (float)intValue;
+            return intValue;
         }
 
         public override double ToDouble()
         {
-            return (double)intValue;
+            return intValue;
         }
 
         public override IntPtr ToIntPtr()
@@ -292,12 +292,12 @@ public partial class ValueAccessors
 
         public override float ToSingle()
         {
-            return (float)longValue;
+            return longValue;
         }
 
         public override double ToDouble()
         {
-            return (double)longValue;
+            return longValue;
         }
 
         public override IntPtr ToIntPtr()
@@ -306,7 +306,7 @@ public partial class ValueAccessors
             // 4294967301 becomes 5, while 4294967295 becomes -1 through sign extension.
             if (IntPtr.Size == 4)
             {
-                return new IntPtr((long)(int)longValue);
+                return new IntPtr((int)longValue);
             }
             return new IntPtr(longValue);
         }
@@ -317,7 +317,7 @@ public partial class ValueAccessors
             // 4294967295.
             if (UIntPtr.Size == 4)
             {
-                return new UIntPtr((ulong)(uint)longValue);
+                return new UIntPtr((uint)longValue);
             }
             return new UIntPtr((ulong)longValue);
         }
@@ -423,7 +423,7 @@ public partial class ValueAccessors
 
         public override double ToDouble()
         {
-            return (double)singleValue;
+            return singleValue;
         }
 
         public override IntPtr ToIntPtr()
@@ -431,7 +431,7 @@ public partial class ValueAccessors
             if (IntPtr.Size == 4)
             {
                 // Narrowing to int first keeps the value within what a 32-bit IntPtr accepts.
-                return new IntPtr((long)(int)singleValue);
+                return new IntPtr((int)singleValue);
             }
             return new IntPtr((long)singleValue);
         }
@@ -441,7 +441,7 @@ public partial class ValueAccessors
             if (IntPtr.Size == 4)
             {
                 // Narrowing to uint first keeps the value within what a 32-bit UIntPtr accepts.
-                return new UIntPtr((ulong)(uint)singleValue);
+                return new UIntPtr((uint)singleValue);
             }
             return new UIntPtr((ulong)singleValue);
         }
@@ -555,7 +555,7 @@ public partial class ValueAccessors
             if (IntPtr.Size == 4)
             {
                 // The value is narrowed to int first so that it fits a 32-bit IntPtr.
-                return new IntPtr((long)(int)doubleValue);
+                return new IntPtr((int)doubleValue);
             }
             return new IntPtr((long)doubleValue);
         }
@@ -564,7 +564,7 @@ public partial class ValueAccessors
         {
             if (IntPtr.Size == 4)
             {
-                return new UIntPtr((ulong)(uint)doubleValue);
+                return new UIntPtr((uint)doubleValue);
             }
             return new UIntPtr((ulong)doubleValue);
         }
@@ -683,7 +683,7 @@ public partial class ValueAccessors
 
         public override int ToInt322()
         {
-            return (int)int16Value;
+            return int16Value;
         }
 
         public override uint ToUInt32()
@@ -757,7 +757,7 @@ public partial class ValueAccessors
 
         public override int ToInt322()
         {
-            return (int)uint16Value;
+            return uint16Value;
         }
 
         public override uint ToUInt32()

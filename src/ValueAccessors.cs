@@ -392,7 +392,7 @@ public partial class ValueAccessors
 
 		public override short ToInt16()
 		{
-			return (short)this.sByteValue;
+			return this.sByteValue;
 		}
 
 		public override ushort ToUInt16()
@@ -404,7 +404,7 @@ public partial class ValueAccessors
 
 		public override int ToInt322()
 		{
-			return (int)this.sByteValue;
+			return this.sByteValue;
 		}
 
 		public override uint ToUInt32()
@@ -485,12 +485,12 @@ public partial class ValueAccessors
 
 		public override float ToSingle()
 		{
-			return (float)this.uint32Value;
+			return this.uint32Value;
 		}
 
 		public override double ToDouble()
 		{
-			return (double)this.uint32Value;
+			return this.uint32Value;
 		}
 	}
 
@@ -574,12 +574,12 @@ public partial class ValueAccessors
 
 		public override float ToSingle()
 		{
-			return (float)this.uint64Value;
+			return this.uint64Value;
 		}
 
 		public override double ToDouble()
 		{
-			return (double)this.uint64Value;
+			return this.uint64Value;
 		}
 	}
 
